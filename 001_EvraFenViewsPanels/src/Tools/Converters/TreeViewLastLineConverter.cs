@@ -1,0 +1,26 @@
+using System;
+using System.Globalization;
+using System.Windows.Controls;
+using System.Windows.Data;
+
+namespace EvraFen.Views.Panels.Tools.Converters
+{
+    public class TreeViewLastLineConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            var item = (TreeViewItem)value;
+            var itemsControl = ItemsControl.ItemsControlFromItemContainer(item);
+            // True when the item holds its parent's last index, e.g. index 4 of 5 items.
+            return item != null && itemsControl.ItemContainerGenerator.IndexFromContainer(item) == itemsControl.Items.Count - 1;
+        }
+
+        /// <summary>
+        /// One-way use only; ConvertBack always returns false.
+        /// </summary>
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return false;
+        }
+    }
+}
