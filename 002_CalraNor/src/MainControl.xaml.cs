@@ -442,7 +442,7 @@ namespace CalraNor
         /// control is detached from its current host first, and that host is assumed to be a
         /// DockPanel. controlName becomes the window's Name, so it must be a valid XAML name.
         /// </summary>
-        public void LoadNewPanelControlByNewWindow(UserControl _control, string controlName, string controlContent,bool onlyPanel)
+        public void LoadNewPanelControlByNewWindow(UserControl _control, string controlName, string controlContent,bool onlyPanel = false)
         {
             if (_control == null)
                 return;

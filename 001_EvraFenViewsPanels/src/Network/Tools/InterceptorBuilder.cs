@@ -170,9 +170,9 @@ namespace EvraFen.Views.Panels.Network.Tools
                 // "3@=:x".
                 conditionSearch.Add(newValue, index.Equals("0") ? new ComboxItemBean(newValue, newValue) : new ComboxItemBean(newValue, index + newValue));
                 comboxs[index].Refresh();
-                // SetValue with the count selects the just-added item, assuming items are numbered
-                // in insertion order from 1.
-                comboxs[index].SetValue(conditionSearch.Count);
+                // SetValue takes the 0-based index, and the just-added item is the last one in
+                // insertion order.
+                comboxs[index].SetValue(conditionSearch.Count - 1);
             }
             else
             {
@@ -230,7 +230,7 @@ namespace EvraFen.Views.Panels.Network.Tools
         private void BtnClearCondition_Click(object sender, RoutedEventArgs e)
         {
             // Clearing asks for confirmation first; open distribution windows are left open.
-            if (DialogTools.ShowConfirmDialog("确认清空当前所有的过滤条件？") != DialogResult.Ok) return;
+            if (DialogTools.ShowConfirmDialog("确认清空当前所有的过滤条件？") != DialogResult.OK) return;
             conditions.Clear();
             comboxs.Clear();
             distributes.Clear();
