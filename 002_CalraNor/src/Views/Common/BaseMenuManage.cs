@@ -2,7 +2,10 @@ using CalraNor.Common.Log;
 using CalraNor.Views.Items;
 using CalraNor.Views.Panels;
 using System;
+using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Input;
 
 namespace CalraNor.Views.Common
 {
@@ -100,12 +103,48 @@ namespace CalraNor.Views.Common
                 TaskListItem item = new TaskListItem();
                 item.SetItemContent(name, header, control);
                 item.ShowType = TaskListItem.SHOW_TYPE_PANEL;
+                item.MouseMove += TaskListItem_MouseMove;
                 main.TaskBar.AddItem(name, item);
                 main.LoadNewPanelControlByPanel(control, name, header, onlyPanel);
             }
             catch (Exception ex)
             {
                 Logger.LogError("BaseMenuManage.LoadNewPanelControl", "【Menu】： Catch an exception : " + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// 按住左键移动任务项时选中并拖动它：拖动经过任务栏时记录鼠标相对窗体的纵坐标，
+        /// 并让任务项的影子跟随鼠标，由PanelTaskBar在放下时移动选中项
+        /// </summary>
+        private void TaskListItem_MouseMove(object sender, MouseEventArgs e)
+        {
+            TaskListItem item = sender as TaskListItem;
+            if (item == null || e.LeftButton != MouseButtonState.Pressed)
+            {
+                return;
+            }
+            main.TaskBar.SetSelectIndex(item);
+            ListView list = main.TaskBar.ListTask;
+            AdornerLayer layer = AdornerLayer.GetAdornerLayer(list);
+            MoveListItemTool tool = new MoveListItemTool(list, item, 0.5);
+            DragEventHandler follow = (s, args) =>
+            {
+                list_item_position_top = args.GetPosition(main.mainWindow).Y;
+                Point point = args.GetPosition(list);
+                tool.LeftOffset = point.X;
+                tool.TopOffset = point.Y;
+            };
+            layer?.Add(tool);
+            list.PreviewDragOver += follow;
+            try
+            {
+                DragDrop.DoDragDrop(item, item, DragDropEffects.Move);
+            }
+            finally
+            {
+                list.PreviewDragOver -= follow;
+                layer?.Remove(tool);
             }
         }
     }
