@@ -33,7 +33,7 @@ namespace Tests
             Logger.Instance.OnLogMessageEvent += handler;
             try
             {
-                Logger.Instance.Init();
+                Wait.StartLogging();
                 Logger.LogInfo("Test", "probe-42");
                 Assert.True(Wait.Until(() => got != null));
                 Assert.Equal(Logger.INFO_KEY, got.Key);
@@ -97,6 +97,15 @@ namespace Tests
             Assert.True("123".IsNumber());
             Assert.False("".IsNumber());
             Assert.False("1a".IsNumber());
+        }
+
+        [Fact]
+        public void IsIPAddrAcceptsOnlyAWholeDottedAddress()
+        {
+            Assert.True(DataValid.IsIPAddr("192.168.1.255"));
+            Assert.False(DataValid.IsIPAddr("256.1.1.1"));
+            Assert.False(DataValid.IsIPAddr("ip 1.2.3.4"));
+            Assert.False(DataValid.IsIPAddr("1.2.3.4.5"));
         }
 
         [Fact]

@@ -1,6 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using CalraNor.Common.Log;
+using CalraNor.Common.Log.Eargs;
 using CalraNor.Common.Net;
 using CalraNor.Services.NetClient.Tools;
 using CalraNor.Services.NetServer.Tools;
@@ -38,6 +43,31 @@ namespace Tests
             {
                 factory.ShutDown();
                 server.ShutDown();
+            }
+        }
+
+        [Fact]
+        public void FailedBindIsLoggedAsAnErrorAndNotAsASuccess()
+        {
+            int port = Wait.FreePort();
+            TcpListener holder = new TcpListener(IPAddress.Any, port);
+            List<string> lines = new List<string>();
+            EventHandler<EargsLogMessage> handler = (s, e) => { lock (lines) lines.Add(e.Message); };
+            Logger.Instance.OnLogMessageEvent += handler;
+            holder.Start();
+            try
+            {
+                Wait.StartLogging();
+                JsonContentServer server = new JsonContentServer(port, 0);
+                Assert.True(Wait.Until(() => { lock (lines) return lines.Any(l => l.Contains("Catch an Exception")); }));
+                // The groups then take up to a second to stop; no success line may follow.
+                Assert.False(Wait.Until(() => { lock (lines) return lines.Any(l => l.Contains("Bind To [" + port + "] Successed")); }, 3000));
+                Assert.False(server.IsConnected());
+            }
+            finally
+            {
+                Logger.Instance.OnLogMessageEvent -= handler;
+                holder.Stop();
             }
         }
 

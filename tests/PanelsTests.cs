@@ -22,6 +22,8 @@ namespace Tests
             Assert.True(InterceptorTools.DoCheckValue("0", "@all:ab,cd", "abcd", false));
             Assert.False(InterceptorTools.DoCheckValue("0", "@all:ab,x", "abcd", false));
             Assert.True(InterceptorTools.DoCheckValue("0", "@!all:x,y", "abcd", false));
+            Assert.True(InterceptorTools.DoCheckValue("0", "@!all:ab,x", "abcd", false));
+            Assert.False(InterceptorTools.DoCheckValue("0", "@!all:ab,cd", "abcd", false));
 
             // At a 1-based position: one character in plain text, one token in hex text.
             Assert.True(InterceptorTools.DoCheckValue("2", "@=:b", "abcd", false));

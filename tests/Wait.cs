@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using CalraNor.Common.Log;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -18,9 +19,19 @@ namespace Tests
         }
     }
 
-    /// <summary>Bounded waits and free ports shared by the tests.</summary>
+    /// <summary>Bounded waits, free ports and the log task shared by the tests.</summary>
     internal static class Wait
     {
+        private static bool logStarted;
+
+        /// <summary>Starts the log task once: Logger.Init again would find it running and cancel it.</summary>
+        public static void StartLogging()
+        {
+            if (logStarted) return;
+            Logger.Instance.Init();
+            logStarted = true;
+        }
+
         public static bool Until(Func<bool> condition, int timeoutMs = 10000)
         {
             Stopwatch watch = Stopwatch.StartNew();

@@ -155,8 +155,8 @@ namespace CalraNor
             {
                 mainWindow.BorderThickness = new Thickness(0);
                 rcnormal = new Rect(mainWindow.Left, mainWindow.Top, mainWindow.Width, mainWindow.Height);
-                mainWindow.Left = 0;
-                mainWindow.Top = 0;
+                mainWindow.Left = SystemParameters.WorkArea.Left;
+                mainWindow.Top = SystemParameters.WorkArea.Top;
                 Rect rc = SystemParameters.WorkArea;
                 mainWindow.Width = rc.Width;
                 mainWindow.Height = rc.Height;
@@ -315,12 +315,18 @@ namespace CalraNor
                 w.Show();
             }
         }
+        /// <summary>
+        /// The startup location only applies to a window's first Show, so windows shown before
+        /// are centred on the main window by hand.
+        /// </summary>
         public void SetOpenCenter()
         {
             this.LeftA = TopA = 0;
             foreach (WindowControl w in mainWindow.OwnedWindows)
             {
                 w.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                w.Left = mainWindow.Left + (mainWindow.ActualWidth - w.ActualWidth) / 2;
+                w.Top = mainWindow.Top + (mainWindow.ActualHeight - w.ActualHeight) / 2;
                 w.Show();
             }
         }

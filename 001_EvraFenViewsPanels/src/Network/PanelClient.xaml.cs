@@ -283,11 +283,12 @@ namespace EvraFen.Views.Panels.Network
                         return;
                     }
 
-                    // Only the digit count is checked: "80" and "99999" pass, "8" fails.
-                    if (port.Length < 2 || port.Length > 5)
+                    // Two to five digits, and no more than the TCP limit: "80" and "65535" pass,
+                    // "8" and "65536" fail.
+                    if (port.Length < 2 || port.Length > 5 || int.Parse(port) > 65535)
                     {
                         uLock = false;
-                        DialogTools.ShowPromptDialog("端口范围为10-99999");
+                        DialogTools.ShowPromptDialog("端口范围为10-65535");
                         return;
                     }
 
@@ -330,11 +331,22 @@ namespace EvraFen.Views.Panels.Network
             }
         }
         /// <summary>
-        /// Drops the "Client" entry and its handlers, then removes this panel from WindowManage by
-        /// ClientName.
+        /// Moving the panel between the main area and a window unloads and loads it again, so the
+        /// tick subscription that Unloaded drops is taken up again here, once.
+        /// </summary>
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            ServerTimeTickManager.Instance.OnServerTimeTickEvent -= Instance_OnServerTimeTickEvent;
+            ServerTimeTickManager.Instance.OnServerTimeTickEvent += Instance_OnServerTimeTickEvent;
+        }
+
+        /// <summary>
+        /// Drops the "Client" entry and its handlers and the tick subscription, then removes this
+        /// panel from WindowManage by ClientName.
         /// </summary>
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
+            ServerTimeTickManager.Instance.OnServerTimeTickEvent -= Instance_OnServerTimeTickEvent;
             this.factory.RemoveClient("Client");
             this.factory.ClearHandler("Client");
 

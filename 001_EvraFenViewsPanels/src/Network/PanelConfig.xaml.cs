@@ -133,7 +133,7 @@ namespace EvraFen.Views.Panels.Network
             {
                 return;
             }
-            if (!index.IsNull() && !index.IsNumber())
+            if (!index.IsNull() && (!index.IsNumber() || !int.TryParse(index, out _)))
             {
                 DialogTools.ShowPromptDialog("位置下标必须为纯数字");
                 return;
@@ -144,8 +144,7 @@ namespace EvraFen.Views.Panels.Network
                 DoAddCondition("0", condition);
             }else if (name.IsNull() && !index.IsNull())
             {
-                // IsNumber has passed here, but int.Parse can still throw on digit strings too
-                // long for an int.
+                // The check above has refused digit strings too long for an int.
                 if (int.Parse(index) < 1)
                 {
                     DialogTools.ShowPromptDialog("位置下标必须大于0");

@@ -169,12 +169,11 @@ namespace EvraFen.Views.Panels.Network
                         DialogTools.ShowPromptDialog("端口必须为数字");
                         return;
                     }
-                    // Only the digit count is checked, so values from 10 to 99999 pass here,
-                    // including ones above the TCP port limit of 65535.
-                    if(portStr.Length < 2 || portStr.Length > 5)
+                    // Two to five digits, and no more than the TCP port limit of 65535.
+                    if(portStr.Length < 2 || portStr.Length > 5 || int.Parse(portStr) > 65535)
                     {
                         uLock = false;
-                        DialogTools.ShowPromptDialog("端口范围为10-99999");
+                        DialogTools.ShowPromptDialog("端口范围为10-65535");
                         return;
                     }
                     // A missing or non-numeric header size falls back to 0, meaning no length
@@ -351,11 +350,22 @@ namespace EvraFen.Views.Panels.Network
             }
         }
         /// <summary>
-        /// Stops the server when the panel leaves the view, so the port is released, and
-        /// unregisters the panel by name.
+        /// Moving the panel between the main area and a window unloads and loads it again, so the
+        /// tick subscription that Unloaded drops is taken up again here, once.
+        /// </summary>
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            ServerTimeTickManager.Instance.OnServerTimeTickEvent -= OnServerTimeTickEvent;
+            ServerTimeTickManager.Instance.OnServerTimeTickEvent += OnServerTimeTickEvent;
+        }
+
+        /// <summary>
+        /// Stops the server when the panel leaves the view, so the port is released, drops the
+        /// tick subscription and unregisters the panel by name.
         /// </summary>
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
+            ServerTimeTickManager.Instance.OnServerTimeTickEvent -= OnServerTimeTickEvent;
             if (server != null)
             {
                 server.ShutDown();

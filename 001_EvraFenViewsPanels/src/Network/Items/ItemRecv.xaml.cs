@@ -121,8 +121,9 @@ namespace EvraFen.Views.Panels.Network.Items
                 // throws here and is caught below, dropping the message.
                 var x = (IPEndPoint)remoteAddress;
                 // An IPv4 peer on a dual-stack socket arrives as an IPv4-mapped IPv6 address;
-                // mapping back keeps the prefix readable as a plain dotted address.
-                var ip4 = x.Address.MapToIPv4(); 
+                // mapping back keeps the prefix readable as a plain dotted address. A real IPv6
+                // peer keeps its own address.
+                var ip4 = x.Address.IsIPv4MappedToIPv6 ? x.Address.MapToIPv4() : x.Address;
                 string receiveLogMsg = "R-[" + DateTime.Now.ToString("HH:mm:ss fff") + "]-[" + ip4 + ":" + x.Port + "] --> ";
 
                 // A true result from the interceptor means the message was handled by a rule, so

@@ -82,7 +82,7 @@ namespace EvraFen.Views.Panels.Network.Tools
             string index = args.Index.Text;
             // An empty condition is ignored silently.
             if (Util.IsNull(condition)) return;
-            if (!Util.IsNull(index) && !Util.IsNumber(index))
+            if (!Util.IsNull(index) && (!Util.IsNumber(index) || !int.TryParse(index, out _)))
             {
                 DialogTools.ShowPromptDialog("位置下标必须为纯数字");
                 return;

@@ -93,7 +93,8 @@ namespace EvraFen.Views.Panels.Network.Tools
                 if (condition.StartsWith(TypeEqualsNoAll))
                 {
                     var realValues = condition.Replace(TypeEqualsNoAll, "").Split(',');
-                    return realValues.All(realValue => isContains ? !info.Contains(realValue) : !CheckValueByIndex(realValue, info, index, isHex));
+                    // The negation of the all-match rule: it matches unless every value matches.
+                    return !realValues.All(realValue => isContains ? info.Contains(realValue) : CheckValueByIndex(realValue, info, index, isHex));
                 }
                 // No known prefix: the whole string is used as the value.
                 return isContains ? info.Contains(condition) : CheckValueByIndex(condition, info, index, isHex);

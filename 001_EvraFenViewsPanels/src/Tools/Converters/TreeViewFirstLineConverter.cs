@@ -11,8 +11,8 @@ namespace EvraFen.Views.Panels.Tools.Converters
         {
             var item = (TreeViewItem)value;
             var itemsControl = ItemsControl.ItemsControlFromItemContainer(item);
-            // True only when the parent's container generator reports no index (-1) for this item.
-            return item != null && itemsControl.ItemContainerGenerator.IndexFromContainer(item) == -1;
+            // True when the item holds its parent's first index, 0.
+            return item != null && itemsControl.ItemContainerGenerator.IndexFromContainer(item) == 0;
         }
 
         /// <summary>

@@ -43,6 +43,7 @@ namespace CalraNor.Common.Log
         /// 日志信息实例
         /// </summary>
         private static Logger instance = null;
+        private static readonly object instanceLock = new object();
         /// <summary>
         /// 是否使用log4net系统
         /// </summary>
@@ -54,9 +55,13 @@ namespace CalraNor.Common.Log
         {
             get
             {
-                if (instance == null)
+                // Locked, so threads logging at startup all get the one instance.
+                lock (instanceLock)
                 {
-                    instance = new Logger();
+                    if (instance == null)
+                    {
+                        instance = new Logger();
+                    }
                 }
                 return instance;
             }

@@ -85,12 +85,12 @@ namespace CalraNor.Common.Utils
             string to = "00";
             try
             {
-                // Example: "7" gives "07" and "42" stays "42". Negative, three-digit or
+                // Example: "7" and "07" give "07" and "42" stays "42". Negative, three-digit or
                 // non-numeric input gives "00".
                 int t = int.Parse(time);
                 if (t >= 0 && t < 10)
                 {
-                    to = "0" + time;
+                    to = "0" + t;
                 }
                 else if (t >= 10 && t < 100)
                 {

@@ -33,7 +33,7 @@ namespace CalraNor.Services.NetClient
         public string ServerIp { get; set; }
         public int ServerPort { get; set; }
 
-        private IEventLoopGroup group = new MultithreadEventLoopGroup();
+        private IEventLoopGroup group;
 
         /// <summary>
         /// Set while a connect attempt is in flight, so repeated CreateClient calls from the

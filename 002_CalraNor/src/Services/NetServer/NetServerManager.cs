@@ -86,14 +86,18 @@ namespace CalraNor.Services.NetServer
             // The long channel id is the key, not the remote IP, so two connections from one host
             // get separate entries.
             string remoteIp = channel.Id.AsLongText();
-            if (clientsDict.ContainsKey(remoteIp))
+            // Peers connect and disconnect on different event-loop threads, so changes are locked.
+            lock (clientsDict)
             {
-                // Drops any stale entry with the same id so the Add below cannot throw on a
-                // duplicate key.
-                clientsDict.Remove(remoteIp);
+                if (clientsDict.ContainsKey(remoteIp))
+                {
+                    // Drops any stale entry with the same id so the Add below cannot throw on a
+                    // duplicate key.
+                    clientsDict.Remove(remoteIp);
+                }
+                var tClient = new JsonServerClient(channel);
+                clientsDict.Add(remoteIp,tClient);
             }
-            var tClient = new JsonServerClient(channel);
-            clientsDict.Add(remoteIp,tClient);
             string logName = "NetServerManager.OnChannelActive";
             string logInfo = "Channel-["+channel.Id.AsShortText()+"] Connected.";
             Logger.LogInfo(logName, logInfo);
@@ -107,9 +111,12 @@ namespace CalraNor.Services.NetServer
         {
             // Must use the same long id as OnChannelActive, or the entry would never be removed.
             string remoteIp = channel.Id.AsLongText();
-            if (clientsDict.ContainsKey(remoteIp))
+            lock (clientsDict)
             {
-                clientsDict.Remove(remoteIp);
+                if (clientsDict.ContainsKey(remoteIp))
+                {
+                    clientsDict.Remove(remoteIp);
+                }
             }
             string logName = "NetServerManager.OnChannelInactive";
             string logInfo = "Channel-["+channel.Id.AsShortText()+"] Disconnected.";
@@ -171,6 +178,9 @@ namespace CalraNor.Services.NetServer
                 headerSize = (int)dataObj;
             }
             await RunServerAsync(headerSize);
+            // A failed bind has been logged as an error and is not reported as a success.
+            if (mBoundChannel == null)
+                return;
             string logName = "NetServerManager.StartServer";
             string logInfo = "Start Frame Serve Bind To [" + bindPort.ToString() + "] Successed";
             Logger.LogInfo(logName, logInfo);
@@ -181,7 +191,7 @@ namespace CalraNor.Services.NetServer
             try
             {
                 // Throws if the server never bound, since mBoundChannel is still null; the finally
-                // block still stops both groups.
+                // block still stops both groups, when they were made.
                 await mBoundChannel.CloseAsync();
                 mBoundChannel = null;
             }
@@ -192,8 +202,9 @@ namespace CalraNor.Services.NetServer
             finally
             {
                 // Quiet period 100 ms, timeout 1 s: each group waits up to a second for pending
-                // tasks before it stops.
-                await Task.WhenAll(
+                // tasks before it stops. A port below 1 never made them.
+                if (mBossGroup != null && mWorkerGroup != null)
+                    await Task.WhenAll(
                        mBossGroup.ShutdownGracefullyAsync(TimeSpan.FromMilliseconds(100), TimeSpan.FromSeconds(1)),
                        mWorkerGroup.ShutdownGracefullyAsync(TimeSpan.FromMilliseconds(100), TimeSpan.FromSeconds(1)));
             }
@@ -231,13 +242,16 @@ namespace CalraNor.Services.NetServer
                         //业务服务处理
                         pipeline.AddLast("frame-server-handler", new NetServerHandler(this));
                     }));
-                // Binds on all interfaces; any failure is only logged, and mBoundChannel stays
-                // null.
+                // Binds on all interfaces; on failure mBoundChannel stays null, the error is
+                // logged and the groups are stopped again.
                 mBoundChannel = await bootstrap.BindAsync(bindPort);
             }
             catch (Exception ex)
             {
                 Logger.LogError("", "Catch an Exception : " + ex.Message);
+                await Task.WhenAll(
+                       mBossGroup.ShutdownGracefullyAsync(TimeSpan.FromMilliseconds(100), TimeSpan.FromSeconds(1)),
+                       mWorkerGroup.ShutdownGracefullyAsync(TimeSpan.FromMilliseconds(100), TimeSpan.FromSeconds(1)));
             }
         }
 

@@ -29,8 +29,9 @@ namespace CalraNor.Views.Items
         //用于打开弹出框的窗体
         private static MainControl control = null;
         /// <summary>
-        /// Shared result of the last confirm-style button clicked. Only the button handlers write
-        /// it, and ShowConfirmDialog returns whatever it holds once the dialog has closed.
+        /// Shared result of the last confirm-style button clicked. ShowConfirmDialog resets it to
+        /// CACEL, the button handlers write it, and ShowConfirmDialog returns whatever it holds
+        /// once the dialog has closed.
         /// </summary>
         private static DialogResult flag = DialogResult.CACEL;
 
@@ -319,6 +320,9 @@ namespace CalraNor.Views.Items
         /// <returns></returns>
         public static DialogResult ShowConfirmDialog(string message, DialogTypes type = DialogTypes.OK_CACEL)
         {
+            // A dialog closed without its buttons, or never shown, answers CACEL, not the last
+            // answer.
+            flag = DialogResult.CACEL;
             Instance.DoOtherThreadTask(KEY_CONFIRM, new object[] { message, type });
             // Read only after the synchronous call returns, that is after the modal dialog has
             // closed.
@@ -501,8 +505,8 @@ namespace CalraNor.Views.Items
         /// </summary>
         protected override int VisualChildrenCount
         {
-            // Exactly one visual child: the ghost rectangle.
-            get { return 1; }
+            // One visual child, the ghost rectangle, once the three-argument constructor made it.
+            get { return this._child == null ? 0 : 1; }
         }
 
         /// <summary>

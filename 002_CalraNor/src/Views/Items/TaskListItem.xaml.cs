@@ -32,9 +32,11 @@ namespace CalraNor.Views.Items
         private void TaskListItem_Loaded(object sender, RoutedEventArgs e)
         {
             //绑定相应的事件
+            this.MouseLeftButtonUp -= Item_MouseLeftButtonUp;
             this.MouseLeftButtonUp += Item_MouseLeftButtonUp;
-            // Loaded can fire again when the item is removed and re-added to the tree, and each
-            // time adds another pair of subscriptions.
+            // Loaded can fire again when the item is removed and re-added to the tree, so each
+            // handler is taken off first and stays subscribed once.
+            this.MouseDoubleClick -= Item_MouseDoubleClick;
             this.MouseDoubleClick += Item_MouseDoubleClick;
         }
 

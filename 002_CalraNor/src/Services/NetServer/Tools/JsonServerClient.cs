@@ -36,8 +36,8 @@ namespace CalraNor.Services.NetServer.Tools
             {
                 var remote = channel.RemoteAddress;
                 var remoteAddress = (IPEndPoint)remote;
-                // Maps IPv4-mapped IPv6 addresses back to dotted IPv4 form.
-                var ipAddr = remoteAddress.Address.MapToIPv4();
+                // Maps IPv4-mapped IPv6 addresses back to dotted IPv4 form; a real IPv6 address stays.
+                var ipAddr = remoteAddress.Address.IsIPv4MappedToIPv6 ? remoteAddress.Address.MapToIPv4() : remoteAddress.Address;
                 serverIp = ipAddr.ToString();
                 serverPort = remoteAddress.Port;
             }

@@ -126,16 +126,16 @@ namespace CalraNor.Views.Panels.Controls
                         default:
                             break;
                     }
-                    //调用指定样式输出日志
-                    AppendTextColorful(replaceStr, strBrush);
-
                     //清空日志， 为了防止日志无限刷新损失资源
                     if (RichCount >= MAXLINES)
                     {
-                        // Drops every block, not just the oldest ones.
+                        // Drops every block, not just the oldest ones, before the new entry is
+                        // appended, so the newest entry stays visible.
                         RichTxtLogMessage.Document.Blocks.Clear();
                         RichCount = 0;
                     }
+                    //调用指定样式输出日志
+                    AppendTextColorful(replaceStr, strBrush);
                     RichCount++;
                 }
                 catch (Exception ee)
